@@ -1,0 +1,88 @@
+using HarmonyLib;
+using System.Reflection.Emit;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace FireSpreads
+{
+	[HarmonyPatch(typeof(TreeBase))]
+	internal static class TreeBase_RPCDamagge_Patch
+	{
+		[HarmonyPatch("RPC_Damage")]
+		[HarmonyTranspiler]
+		private static IEnumerable<CodeInstruction> OnRPCDamageTranspiler(IEnumerable<CodeInstruction> instructions)
+			=> new CodeMatcher(instructions)
+			.MatchForward(false, new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), "m_destroyedEffect")))
+			.ThrowIfInvalid("Could not patch TreeBase.RPC_Damage()! m_destroyedEffect")
+			.MatchForward(true, new CodeMatch(OpCodes.Callvirt, AccessTools.Method(typeof(EffectList), nameof(EffectList.Create))),
+						  new CodeMatch(OpCodes.Pop)).ThrowIfInvalid("Could not patch TreeBase.RPC_Damage() EffectList.Create! ")
+			.RemoveInstructions(1)
+			.InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_0), Transpilers.EmitDelegate<System.Action<GameObject[], TreeBase>>(OnRPCDamageDelegate))
+			.InstructionEnumeration();
+
+		private static void OnRPCDamageDelegate(GameObject[] effects, TreeBase treebase)
+		{
+			if (FireController.Instance.IsBurning(treebase.m_nview))
+				foreach (var item in effects)
+					foreach (var thing in item.GetComponentsInChildren<Renderer>())
+					{
+						thing.material.EnableKeyword("_EMISSION");
+						thing.material.SetColor("_EmissionColor", FireController.s_burningColor);
+						thing.material.SetColor("_Color", FireController.s_burningColor);
+						thing.material.SetColor("_MainTex", FireController.s_burningColor);
+					}
+		}
+	}
+
+	[HarmonyPatch(typeof(TreeBase))]
+	internal static class TreeBase_SpawnLog_Burning_Patch
+	{
+		[HarmonyPatch("SpawnLog")]
+		[HarmonyTranspiler]
+		private static IEnumerable<CodeInstruction> OnSpawnLogTranspiler(IEnumerable<CodeInstruction> instructions)
+		{
+			_ = AccessTools.Method(typeof(Object), "Instantiate", new[] { typeof(GameObject), typeof(Vector3), typeof(Quaternion) });
+			return new CodeMatcher(instructions)
+	.MatchForward(true, new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_logPrefab))))
+	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() TreeBase.m_logPrefab!").MatchForward(true, new CodeMatch(i => i.IsCall("Object", "Instantiate")), new CodeMatch(OpCodes.Stloc_0))
+	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate!")
+	.Advance(1)
+	.InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_0),
+		new CodeInstruction(OpCodes.Ldloc_0),
+		Transpilers.EmitDelegate<System.Action<TreeBase, GameObject>>(OnSpawnLogDelegate))
+	.MatchForward(true, new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_stubPrefab))))
+	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate! TreeBase.m_stubPrefab").MatchForward(true, new CodeMatch(i => i.IsCall("Object", "Instantiate")))
+	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate! stubPrefab")
+	.Advance(1)
+	.InsertAndAdvance(new CodeInstruction(OpCodes.Dup),
+		new CodeInstruction(OpCodes.Ldarg_0),
+		Transpilers.EmitDelegate<System.Action<GameObject, TreeBase>>(OnSpawnStubDelegate))
+	.InstructionEnumeration();
+		}
+
+		private static void OnSpawnLogDelegate(TreeBase treebase, GameObject go)
+		{
+			if (FireController.Instance.IsBurning(treebase.m_nview))
+			{
+				var log = go.GetComponent<TreeLog>();
+				if (log != null)
+				{
+					var firestate = FireController.Instance.SetFire(log, log.m_nview, 1.0F, true);
+					firestate.m_burnStartHealth = 999999.0F;
+					firestate.UpdateVisuals(false, false);
+				}
+			}
+		}
+
+		private static void OnSpawnStubDelegate(GameObject go, TreeBase treebase)
+		{
+			if (FireController.Instance.IsBurning(treebase.m_nview))
+			{
+				var log = go.GetComponent<Destructible>();
+				var firestate = FireController.Instance.SetFire(log, log.m_nview, 1.0F, true);
+				firestate.m_burnStartHealth = 999999.0F;
+				firestate.UpdateVisuals(false, false);
+			}
+		}
+	}
+}
