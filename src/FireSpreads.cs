@@ -119,10 +119,10 @@ namespace FireSpreads
             BurningDropsCoalConfig = Config.Bind("1 - General", "BurningDropsCoal", false, new ConfigDescription("burning pieces only drop coal when destroyed (vegetation always only drops coal)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
             StopBurningConfig = Config.Bind("1 - General", "StopBurningHealthPercentage", 0f, new ConfigDescription("stop burning if health is below this percentage (0..1)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
            
-            LightningDamageCausesBurningConfig = Config.Bind("1 - General", "FireDamageCausesBurning", true, new ConfigDescription("all fire damage may cause burning (only special items otherwise)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
+            FireDamageCausesBurningConfig = Config.Bind("1 - General", "FireDamageCausesBurning", true, new ConfigDescription("all fire damage may cause burning (only special items otherwise)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
             UpwardSpreadMultiplierConfig = Config.Bind("1 - General", "UpwardSpreadMultiplier", 1.5f, new ConfigDescription("increased fire spread upwards", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
             FireSpreadsConfig = Config.Bind("1 - General", PluginName, true, new ConfigDescription("fire spreads from one piece to connected ones", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
-            FireDamageCausesBurningConfig = Config.Bind("1 - General", "LightningDamageCausesBurning", true, new ConfigDescription("all lightning damage may cause burning (only special items otherwise)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
+            LightningDamageCausesBurningConfig = Config.Bind("1 - General", "LightningDamageCausesBurning", true, new ConfigDescription("all lightning damage may cause burning (only special items otherwise)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
             
             MaxBurningPiecesConfig = Config.Bind("1 - General", "MaxBurningPieces", 99999, new ConfigDescription("limit number of burning pieces per scene (performance)", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
             CalculationBatchSizeConfig = Config.Bind("1 - General", "CalculationBatchSize", 2, new ConfigDescription("number of pieces to process per frame", null, new ConfigurationManagerAttributes { IsAdminOnly = true }));
@@ -838,6 +838,8 @@ namespace FireSpreads
             fire.transform.parent = prefab.transform; //connect to parent for synchronous rotation
             fire.transform.localPosition = Vector3.zero;
             fire.transform.localRotation = Quaternion.identity;
+            if (prefab.GetComponent<WearNTear>() != null && FireController.IsBurnable(prefab))
+                prefab.AddComponent<FireWearNTear>();
 
             if (!FireController.s_hasRigidBody.ContainsKey(prefab.name))
             {
@@ -851,6 +853,7 @@ namespace FireSpreads
 
         private void Update()
         {
+            FireController.Instance.Update();
             if (m_timeCounter < m_refreshTime)
             {
                 m_timeCounter += Time.deltaTime;
@@ -866,7 +869,7 @@ namespace FireSpreads
 
         private void OnDestroy()
         {
-            harmony.UnpatchSelf();
+            harmony.UnpatchAll(harmony.Id);
         }
 
         public static List<string> Parse2List(string input)

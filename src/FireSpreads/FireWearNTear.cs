@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
-using UnityEngine.Rendering;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
@@ -524,15 +523,7 @@ internal class FireWearNTear : MonoBehaviour
         return;
       }
 
-      if (IsBurning(__instance))
-      {
-        return;
-      }
-
-      if (IsBurnable(__instance) && hit.m_damage.m_fire > 0f)
-      {
-        SetFire(__instance, hit.m_damage.m_fire);
-      }
+      FireController.Instance.ApplyFireDamage(__instance.m_nview, hit);
     }
   }
 

@@ -12,12 +12,12 @@ namespace FireSpreads
 		[HarmonyTranspiler]
 		private static IEnumerable<CodeInstruction> OnRPCDamageTranspiler(IEnumerable<CodeInstruction> instructions)
 			=> new CodeMatcher(instructions)
-			.MatchForward(false, new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), "m_destroyedEffect")))
+			.MatchStartForward(new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), "m_destroyedEffect")))
 			.ThrowIfInvalid("Could not patch TreeBase.RPC_Damage()! m_destroyedEffect")
-			.MatchForward(true, new CodeMatch(OpCodes.Callvirt, AccessTools.Method(typeof(EffectList), nameof(EffectList.Create))),
+			.MatchEndForward(new CodeMatch(OpCodes.Callvirt, AccessTools.Method(typeof(EffectList), nameof(EffectList.Create))),
 						  new CodeMatch(OpCodes.Pop)).ThrowIfInvalid("Could not patch TreeBase.RPC_Damage() EffectList.Create! ")
 			.RemoveInstructions(1)
-			.InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_0), Transpilers.EmitDelegate<System.Action<GameObject[], TreeBase>>(OnRPCDamageDelegate))
+			.InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_0), CodeInstruction.CallClosure<System.Action<GameObject[], TreeBase>>(OnRPCDamageDelegate))
 			.InstructionEnumeration();
 
 		private static void OnRPCDamageDelegate(GameObject[] effects, TreeBase treebase)
@@ -43,20 +43,20 @@ namespace FireSpreads
 		{
 			_ = AccessTools.Method(typeof(Object), "Instantiate", new[] { typeof(GameObject), typeof(Vector3), typeof(Quaternion) });
 			return new CodeMatcher(instructions)
-	.MatchForward(true, new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_logPrefab))))
-	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() TreeBase.m_logPrefab!").MatchForward(true, new CodeMatch(i => i.IsCall("Object", "Instantiate")), new CodeMatch(OpCodes.Stloc_0))
+	.MatchEndForward(new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_logPrefab))))
+	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() TreeBase.m_logPrefab!").MatchEndForward(new CodeMatch(i => i.IsCall("Object", "Instantiate")), new CodeMatch(OpCodes.Stloc_0))
 	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate!")
 	.Advance(1)
 	.InsertAndAdvance(new CodeInstruction(OpCodes.Ldarg_0),
 		new CodeInstruction(OpCodes.Ldloc_0),
-		Transpilers.EmitDelegate<System.Action<TreeBase, GameObject>>(OnSpawnLogDelegate))
-	.MatchForward(true, new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_stubPrefab))))
-	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate! TreeBase.m_stubPrefab").MatchForward(true, new CodeMatch(i => i.IsCall("Object", "Instantiate")))
+		CodeInstruction.CallClosure<System.Action<TreeBase, GameObject>>(OnSpawnLogDelegate))
+	.MatchEndForward(new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_stubPrefab))))
+	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate! TreeBase.m_stubPrefab").MatchEndForward(new CodeMatch(i => i.IsCall("Object", "Instantiate")))
 	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() Object.Instantiate! stubPrefab")
 	.Advance(1)
 	.InsertAndAdvance(new CodeInstruction(OpCodes.Dup),
 		new CodeInstruction(OpCodes.Ldarg_0),
-		Transpilers.EmitDelegate<System.Action<GameObject, TreeBase>>(OnSpawnStubDelegate))
+		CodeInstruction.CallClosure<System.Action<GameObject, TreeBase>>(OnSpawnStubDelegate))
 	.InstructionEnumeration();
 		}
 

@@ -34,18 +34,18 @@ namespace FireSpreads
 		[HarmonyTranspiler]
 		private static IEnumerable<CodeInstruction> OnDestroyTranspiler(IEnumerable<CodeInstruction> instructions)
 			=> new CodeMatcher(instructions)
-			.MatchForward(false, new CodeMatch(OpCodes.Call, AccessTools.Method(typeof(ZNetScene), "get_instance")),
+			.MatchStartForward(new CodeMatch(OpCodes.Call, AccessTools.Method(typeof(ZNetScene), "get_instance")),
 				new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Call),
 				new CodeMatch(OpCodes.Callvirt, AccessTools.Method(typeof(ZNetScene), nameof(ZNetScene.Destroy))))
 		.ThrowIfInvalid("Could not patch TreeLog.Destroy(): opcZNetSceneDestroy not found! ")
 		.RemoveInstructions(4)
 		.End()
-		.MatchBack(true, new CodeMatch(i => i.IsCall("Object", "Instantiate")))
+		.MatchEndBackwards(new CodeMatch(i => i.IsCall("Object", "Instantiate")))
 		.ThrowIfInvalid("Could not find Object.Instantiate call")
 		.Advance(1)
 		.InsertAndAdvance(new CodeInstruction(OpCodes.Dup),
 			new CodeInstruction(OpCodes.Ldarg_0),
-			Transpilers.EmitDelegate<System.Action<GameObject, TreeLog>>(OnInstantiateDelegate))
+			CodeInstruction.CallClosure<System.Action<GameObject, TreeLog>>(OnInstantiateDelegate))
 		.InstructionEnumeration();
 
 		private static void OnInstantiateDelegate(GameObject go, TreeLog treelog)

@@ -3,8 +3,6 @@ using UnityEngine;
 
 namespace FireSpreads;
 using static TreeBase;
-using static FireSource;
-using static IceSpell_IceArea;
 
 // Used in Fire Prefabs to adjust for prefab-specific size differences
 // This creates additional flames and other effects for the fire source based on the object. 

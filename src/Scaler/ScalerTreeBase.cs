@@ -1,7 +1,6 @@
 using UnityEngine;
 
 namespace FireSpreads;
-using static IceSpell_IceArea;
 using static TreeBase;
 
 public class ScalerTreeBase : Scaler

@@ -3,7 +3,6 @@ using Jotunn.Managers;
 using Jotunn.Utils;
 using Jotunn.Configs;
 using Jotunn.Entities;
-using SoftReferenceableAssets;
 
 namespace FireSpreads
 {

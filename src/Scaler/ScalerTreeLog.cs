@@ -1,7 +1,6 @@
 using UnityEngine;
 
 namespace FireSpreads;
-using static IceSpell_IceArea;
 
 public class ScalerTreeLog : Scaler
 {

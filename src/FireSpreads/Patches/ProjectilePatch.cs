@@ -13,7 +13,7 @@ namespace FireSpreads.Patches
         private static IEnumerable<CodeInstruction> OnHitTranspiler(IEnumerable<CodeInstruction> instructions)
         {
             return new CodeMatcher(instructions)
-                .MatchForward(useEnd: false,
+                .MatchStartForward(
                     new CodeMatch(OpCodes.Ldloc_S),
                     new CodeMatch(OpCodes.Ldarg_0),
                     new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(Projectile), nameof(Projectile.m_damage))),
@@ -23,7 +23,7 @@ namespace FireSpreads.Patches
                 .InsertAndAdvance(
                     new CodeInstruction(OpCodes.Ldarg_0),
                     hitDataInstruction,
-                    Transpilers.EmitDelegate<System.Action<Projectile, HitData>>(OnHitDelegate)
+                    CodeInstruction.CallClosure<System.Action<Projectile, HitData>>(OnHitDelegate)
                 ).InstructionEnumeration();
         }
 

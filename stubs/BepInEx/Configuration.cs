@@ -1,0 +1,45 @@
+// Stand-in for BepInEx's configuration: a config file held in memory, its entries and descriptions.
+using System.Collections.Generic;
+
+namespace BepInEx.Configuration;
+
+public record ConfigDefinition(string Section, string Key);
+
+public class ConfigDescription(string description, object acceptableValues = null, params object[] tags)
+{
+    public string Description => description;
+    public object AcceptableValues => acceptableValues;
+    public object[] Tags => tags;
+}
+
+public class ConfigEntry<T>(ConfigDefinition definition, T defaultValue, ConfigDescription description)
+{
+    public ConfigDefinition Definition => definition;
+    public T DefaultValue => defaultValue;
+    public ConfigDescription Description => description;
+    public T Value { get; set; } = defaultValue;
+}
+
+public class ConfigFile
+{
+    private readonly Dictionary<ConfigDefinition, object> entries = new Dictionary<ConfigDefinition, object>();
+
+    public bool SaveOnConfigSet { get; set; } = true;
+
+    public ICollection<ConfigDefinition> Keys => entries.Keys;
+
+    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description)
+    {
+        ConfigDefinition definition = new ConfigDefinition(section, key);
+        if (!entries.TryGetValue(definition, out object entry))
+        {
+            entries[definition] = entry = new ConfigEntry<T>(definition, defaultValue, description);
+        }
+        return (ConfigEntry<T>)entry;
+    }
+
+    public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description)
+    {
+        return Bind(section, key, defaultValue, new ConfigDescription(description));
+    }
+}
