@@ -54,7 +54,7 @@ for (int second = 0; second <= 240; second++)
         string name = nview.GetPrefabName() + " at " + nview.transform.position;
         bool burning = FireController.Instance.IsBurning(nview);
         if (!seen.TryGetValue(nview, out var before))
-            Print(nview.GetComponent<ItemDrop>() != null ? $"{second}s: {name} dropped" : burning ? $"{second}s: {name} appears burning" : null);
+            Print(nview.GetComponent<ItemDrop>() != null ? $"{second}s: {name} dropped" : burning ? $"{second}s: {name} catches fire" : null);
         else if (burning != before.burning)
             Print($"{second}s: {name} " + (burning ? "catches fire" : "goes out"));
         if (burning && second % 20 == 0)

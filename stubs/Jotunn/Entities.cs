@@ -26,7 +26,7 @@ public class CustomRecipe(Recipe recipe, bool fixReference, bool fixRequirementR
 
 public static class Mock<T> where T : Component
 {
-    public const string Prefix = "JVLmock_";
+    public const string Prefix = "mock_";
 
     public static T Create(string name) => PrefabManager.AsPrefab(() => new GameObject(Prefix + name)).AddComponent<T>();
 }

@@ -148,7 +148,7 @@ public class RenderManager
 {
     public static RenderManager Instance { get; } = new RenderManager();
 
-    public static readonly Quaternion IsometricRotation = Quaternion.Euler(23f, 51f, 25.8f);
+    public static readonly Quaternion IsometricRotation = Quaternion.Euler(30f, 45f, 0f);
 
     // No renderer here: a blank sprite of the requested size.
     public Sprite Render(RenderRequest request)

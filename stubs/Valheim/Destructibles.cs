@@ -436,7 +436,6 @@ public class CraftingStation : MonoBehaviour
 public class Projectile : MonoBehaviour
 {
     public HitData.DamageTypes m_damage;
-    public int m_toolTier;
     public GameObject m_spawnOnHit;
     [NonSerialized] public ZNetView m_nview;
 
@@ -453,7 +452,6 @@ public class Projectile : MonoBehaviour
         Quaternion spawnRotation = Quaternion.identity;
         HitData hitData = new HitData();
         hitData.m_damage = m_damage;
-        hitData.m_toolTier = (short)m_toolTier;
         hitData.m_point = hitPoint;
         hitData.m_dir = transform.forward;
         if (destructible != null && !water)

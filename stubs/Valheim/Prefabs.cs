@@ -86,6 +86,7 @@ public static class Prefabs
         fireArrow.m_damage.m_fire = 22f;
         fireArrow.m_damage.m_pierce = 22f;
         Model(arrowProjectile, new Vector3(0.05f, 0.05f, 1f), 0f, "model", false);
+        arrow.m_attack.m_attackProjectile = arrowProjectile;
         Aoe lightning = Child(Net(Add("lightningAOE")), "AOE_ROD").AddComponent<Aoe>();
         lightning.m_damage.m_lightning = 60f;
         lightning.m_radius = 5f;
