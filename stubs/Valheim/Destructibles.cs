@@ -171,6 +171,11 @@ public class WearNTear : MonoBehaviour, IDestructible
     // no worn or broken models here: the visual state is the health fraction
     public void UpdateVisual(bool asNew)
     {
+        if (!m_nview.IsValid())
+        {
+            return;
+        }
+
         m_healthPercentage = asNew ? 1f : Mathf.Clamp01(m_nview.GetZDO().GetFloat(ZDOVars.s_health, m_health) / m_health);
     }
 
