@@ -12,11 +12,8 @@ public class ConfigDescription(string description, object acceptableValues = nul
     public object[] Tags => tags;
 }
 
-public class ConfigEntry<T>(ConfigDefinition definition, T defaultValue, ConfigDescription description)
+public class ConfigEntry<T>(T defaultValue)
 {
-    public ConfigDefinition Definition => definition;
-    public T DefaultValue => defaultValue;
-    public ConfigDescription Description => description;
     public T Value { get; set; } = defaultValue;
 }
 
@@ -33,7 +30,7 @@ public class ConfigFile
         ConfigDefinition definition = new ConfigDefinition(section, key);
         if (!entries.TryGetValue(definition, out object entry))
         {
-            entries[definition] = entry = new ConfigEntry<T>(definition, defaultValue, description);
+            entries[definition] = entry = new ConfigEntry<T>(defaultValue);
         }
         return (ConfigEntry<T>)entry;
     }

@@ -38,8 +38,6 @@ public class Object
         set => m_name = value;
     }
 
-    public int GetInstanceID() => RuntimeHelpers.GetHashCode(this);
-
     public override string ToString() => name;
 
     public static bool operator ==(Object a, Object b) => IsNull(a) ? IsNull(b) : !IsNull(b) && ReferenceEquals(a, b);
@@ -126,7 +124,7 @@ public class Object
         {
             foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
             {
-                if (field.IsInitOnly || field.IsNotSerialized || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
+                if (field.IsInitOnly || field.IsDefined(typeof(NonSerializedAttribute)) || !(field.IsPublic || field.IsDefined(typeof(SerializeField))))
                 {
                     continue;
                 }
@@ -325,11 +323,9 @@ public sealed class GameObject : Object
         }
     }
 
-    public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
-
-    public Component AddComponent(Type type)
+    public T AddComponent<T>() where T : Component
     {
-        var component = (Component)Activator.CreateInstance(type, true);
+        var component = (T)Activator.CreateInstance(typeof(T), true);
         component.m_gameObject = this;
         m_components.Add(component);
         if (activeInHierarchy)
@@ -341,10 +337,6 @@ public sealed class GameObject : Object
     }
 
     public T GetComponent<T>() => m_components.OfType<T>().FirstOrDefault();
-
-    public Component GetComponent(Type type) => m_components.FirstOrDefault(type.IsInstanceOfType);
-
-    public T[] GetComponents<T>() => m_components.OfType<T>().ToArray();
 
     public T GetComponentInChildren<T>(bool includeInactive = false) => GetComponentsInChildren<T>(includeInactive).FirstOrDefault();
 
@@ -401,10 +393,6 @@ public class Component : Object
 
     public T GetComponent<T>() => m_gameObject.GetComponent<T>();
 
-    public Component GetComponent(Type type) => m_gameObject.GetComponent(type);
-
-    public T[] GetComponents<T>() => m_gameObject.GetComponents<T>();
-
     public T GetComponentInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentInChildren<T>(includeInactive);
 
     public T[] GetComponentsInChildren<T>(bool includeInactive = false) => m_gameObject.GetComponentsInChildren<T>(includeInactive);
@@ -415,8 +403,6 @@ public class Component : Object
 public class Behaviour : Component
 {
     public bool enabled = true;
-
-    public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
 }
 
 public class MonoBehaviour : Behaviour
@@ -490,10 +476,6 @@ public class Transform : Component, IEnumerable
     }
 
     public Transform root => m_parent == null ? this : m_parent.root;
-
-    public int childCount => m_children.Count;
-
-    public Transform GetChild(int index) => m_children[index];
 
     public Transform Find(string childName) => m_children.FirstOrDefault(c => c.name == childName);
 
@@ -665,8 +647,4 @@ public static class Engine
 public static class Debug
 {
     public static void Log(object message) => Console.WriteLine(message);
-
-    public static void LogWarning(object message) => Console.WriteLine(message);
-
-    public static void LogError(object message) => Console.Error.WriteLine(message);
 }
