@@ -327,16 +327,18 @@ namespace FireSpreads
 		{
 			string prefabName = Utils.GetPrefabName(go);
 			bounds = default;
-			if (!m_allBounds.TryGetValue(prefabName, out PrefabBounds prefabBounds) || (firesource && prefabBounds.m_firesource == null))
+			if (!m_allBounds.TryGetValue(prefabName, out PrefabBounds prefabBounds))
 				return false;
 			if (firesource)
 				prefabBounds = prefabBounds.m_firesource;
-			if (!firesource && s_hasRigidBody.TryGetValue(prefabName, out bool rolls) && rolls)
+			else if (s_hasRigidBody.TryGetValue(prefabName, out bool rolls) && rolls)
 			{
 				bounds = FireSpreads.CalculateCombinedBounds(go.transform);
 				return true;
 			}
 
+			if (prefabBounds == null)
+				return false;
 			bounds = prefabBounds.m_bounds;
 			bounds.center = go.transform.position - prefabBounds.m_offset;
 			return true;
@@ -397,7 +399,8 @@ namespace FireSpreads
 
 			public static void FireresistsChanged<T>(T inst, long sender, float fireresists, Func<T, ZNetView> getNview) where T : Component
 			{
-				if (inst == null || getNview(inst) == null || !getNview(inst).IsValid())
+				ZNetView nview = inst != null ? getNview(inst) : null;
+				if (nview == null || !nview.IsValid())
 					return;
 				if (fireresists <= 0f)
 				{
