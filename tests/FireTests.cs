@@ -178,7 +178,7 @@ public class FireTests : WorldTest
         }
 
         Assert.Equal(new[] { 4, 3, 2, 1, 0 }, Steps(0.1f).SkipWhile(n => n == 0));
-        Assert.Equal(new[] { 0, 1, 2, 3, 4, 5 }, Steps(1f / 60f));
+        Assert.Equal(new[] { 1, 2, 3, 4, 5 }, Steps(1f / 60f).SkipWhile(n => n == 0));
         Assert.True(fire.Find("SFX").gameObject.activeSelf);
     }
 

@@ -144,16 +144,22 @@ public class PluginTests : WorldTest
         try
         {
             Host.StartEvent("Thunderstruck", tree.transform.position);
-            Engine.Run(lightning.m_spawnInterval + 0.5f);
+            Engine.Run(0.5f);
+            float distance = Vector3.Distance(Assert.Single(Live("fire_lightning")).transform.position, tree.transform.position);
+            Assert.InRange(distance, lightning.m_spawnRadiusMin, 2f);
+            Assert.True(Burning(tree));
+            Engine.Run(lightning.m_spawnInterval);
+            Assert.Single(Live("fire_lightning"));
         }
         finally
         {
             lightning.m_spawnRadiusMax = Plugin.EventThunderstruckMaxSpawnRadiusConfig.Value;
         }
 
-        float distance = Vector3.Distance(Assert.Single(Live("fire_lightning")).transform.position, tree.transform.position);
-        Assert.InRange(distance, lightning.m_spawnRadiusMin, 2f);
-        Assert.True(Burning(tree));
+        Transform thor = SceneManager.GetActiveScene().GetRootGameObjects().Single(go => go.name == "Thor(Clone)").transform;
+        Assert.Equal(85f, thor.position.y);
+        Assert.InRange(Vector3.Distance(thor.position, tree.transform.position + Vector3.up * 85f),
+            Plugin.EventThunderstruckMinSpawnRadiusConfig.Value, Plugin.EventThunderstruckMaxSpawnRadiusConfig.Value);
     }
 
     [Fact]

@@ -163,7 +163,7 @@ public class RandEventSystem : MonoBehaviour
 
 public class SpawnSystem : MonoBehaviour
 {
-    // seconds since each spawn of the running event last spawned
+    // seconds since each spawn of the running event last spawned; one that has not spawned yet is due at once
     private readonly Dictionary<SpawnData, float> m_timers = new Dictionary<SpawnData, float>();
 
     private void Update()
@@ -177,7 +177,7 @@ public class SpawnSystem : MonoBehaviour
 
         foreach (SpawnData spawn in ev.m_spawn.Where(s => s.m_enabled))
         {
-            m_timers[spawn] = m_timers.GetValueOrDefault(spawn) + Time.deltaTime;
+            m_timers[spawn] = m_timers.GetValueOrDefault(spawn, spawn.m_spawnInterval) + Time.deltaTime;
             if (m_timers[spawn] < spawn.m_spawnInterval)
             {
                 continue;
