@@ -353,10 +353,7 @@ namespace FireSpreads
 			if (log != null)
 				return log.m_health;
 			Destructible destructible = go.GetComponent<Destructible>();
-			if (destructible != null)
-				return destructible.m_health;
-			WearNTear wnt = go.GetComponent<WearNTear>();
-			return wnt != null ? wnt.m_health : 0f;
+			return destructible != null ? destructible.m_health : 0f;
 		}
 
 		private static float GetHealth(GameObject go)

@@ -11,15 +11,7 @@ public abstract class BaseUnityPlugin : MonoBehaviour
 }
 
 [AttributeUsage(AttributeTargets.Class)]
-public class BepInPlugin(string guid, string name, string version) : Attribute
-{
-    public string GUID => guid;
-    public string Name => name;
-    public string Version => version;
-}
+public class BepInPlugin(string guid, string name, string version) : Attribute;
 
 [AttributeUsage(AttributeTargets.Class, AllowMultiple = true)]
-public class BepInDependency(string guid) : Attribute
-{
-    public string DependencyGUID => guid;
-}
+public class BepInDependency(string guid) : Attribute;

@@ -5,12 +5,7 @@ namespace BepInEx.Configuration;
 
 public record ConfigDefinition(string Section, string Key);
 
-public class ConfigDescription(string description, object acceptableValues = null, params object[] tags)
-{
-    public string Description => description;
-    public object AcceptableValues => acceptableValues;
-    public object[] Tags => tags;
-}
+public class ConfigDescription(string description, object acceptableValues = null, params object[] tags);
 
 public class ConfigEntry<T>(T defaultValue)
 {

@@ -19,8 +19,4 @@ public enum VersionStrictness
 }
 
 [AttributeUsage(AttributeTargets.Class)]
-public class NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness) : Attribute
-{
-    public CompatibilityLevel Level => level;
-    public VersionStrictness Strictness => strictness;
-}
+public class NetworkCompatibilityAttribute(CompatibilityLevel level, VersionStrictness strictness) : Attribute;

@@ -644,7 +644,7 @@ public static class Engine
     }
 }
 
+// named by the plugin's using aliases; nothing calls it here
 public static class Debug
 {
-    public static void Log(object message) => Console.WriteLine(message);
 }

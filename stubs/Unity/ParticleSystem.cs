@@ -185,11 +185,10 @@ public class ParticleSystem : Component
     [Serializable]
     public struct MinMaxCurve
     {
-        [SerializeField] private float m_constantMin, m_constantMax;
+        [SerializeField] private float m_constantMax;
 
         public MinMaxCurve(float constant)
         {
-            m_constantMin = 0f;
             m_constantMax = constant;
         }
 
@@ -206,12 +205,6 @@ public class ParticleSystem : Component
             get => m_constantMax;
             set => m_constantMax = value;
         }
-
-        public float constantMin
-        {
-            get => m_constantMin;
-            set => m_constantMin = value;
-        }
     }
 
     [Serializable]
@@ -224,12 +217,6 @@ public class ParticleSystem : Component
         {
             this.gradient = gradient;
             color = Color.white;
-        }
-
-        public MinMaxGradient(Color color)
-        {
-            gradient = null;
-            this.color = color;
         }
     }
 }
@@ -281,31 +268,5 @@ public class Gradient
     {
         this.colorKeys = colorKeys;
         this.alphaKeys = alphaKeys;
-    }
-
-    // linear blend between the keys around the time, colour and alpha apart
-    public Color Evaluate(float time)
-    {
-        Color rgb = Sample(Array.ConvertAll(m_colorKeys, k => (k.time, k.color)), time);
-        float alpha = Sample(Array.ConvertAll(m_alphaKeys, k => (k.time, new Color(k.alpha, 0f, 0f))), time).r;
-        return new Color(rgb.r, rgb.g, rgb.b, alpha);
-    }
-
-    private static Color Sample((float time, Color value)[] keys, float t)
-    {
-        if (t <= keys[0].time)
-        {
-            return keys[0].value;
-        }
-
-        for (int i = 1; i < keys.Length; i++)
-        {
-            if (t <= keys[i].time)
-            {
-                return Color.Lerp(keys[i - 1].value, keys[i].value, (t - keys[i - 1].time) / (keys[i].time - keys[i - 1].time));
-            }
-        }
-
-        return keys[keys.Length - 1].value;
     }
 }

@@ -56,8 +56,6 @@ public class Renderer : Component
     }
 
     public void SetPropertyBlock(MaterialPropertyBlock block) => m_block = new Dictionary<string, Color>(block.m_colors);
-
-    public void GetPropertyBlock(MaterialPropertyBlock block) => block.m_colors = new Dictionary<string, Color>(m_block);
 }
 
 public class MeshRenderer : Renderer
@@ -143,21 +141,14 @@ public class Material : Object
 
     public Color GetColor(string name) => m_colors.TryGetValue(name, out Color c) ? c : Color.clear;
 
-    public bool HasProperty(string name) => m_colors.ContainsKey(name) || (name == "_MainTex" && mainTexture != null);
-
     public void EnableKeyword(string keyword) => m_keywords.Add(keyword);
-
-    public void DisableKeyword(string keyword) => m_keywords.Remove(keyword);
 
     public bool IsKeywordEnabled(string keyword) => m_keywords.Contains(keyword);
 }
 
 public enum TextureFormat
 {
-    ARGB32 = 5,
-    RGB24 = 3,
     RGBA32 = 4,
-    DXT5 = 12,
 }
 
 // pixels are kept as colours, row by row from the bottom, as Unity's GetPixels gives them
@@ -215,8 +206,6 @@ public class Texture2D : Texture
         m_mips[0] = m_pixels;
         Apply();
     }
-
-    public int mipmapCount => m_mips.Length;
 
     private int MipWidth(int mip) => Math.Max(1, width >> mip);
 
@@ -341,13 +330,10 @@ public static class ImageConversion
 public class Light : Behaviour
 {
     public Color color = Color.white;
-    public float intensity = 1f;
-    public float range = 10f;
 }
 
 public class Rigidbody : Component
 {
-    public float mass = 1f;
 }
 
 public class Collider : Component
