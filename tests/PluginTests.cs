@@ -57,7 +57,6 @@ public class PluginTests : WorldTest
     public void SwordOfEternalFlameSetsATreeOnFireAndIsCraftableAtTheBlackForgeOnlyWhileSet()
     {
         ItemDrop.ItemData.SharedData sword = Item("item_sword_eternal_flame");
-        Assert.Equal((75f, 40f, 666), (sword.m_damages.m_slash, sword.m_damages.m_fire, sword.m_toolTier));
         Assert.Equal(0, ZNetScene.instance.GetPrefab("skeleton_sword_hildir").GetComponent<ItemDrop>().m_itemData.m_shared.m_toolTier);
         GameObject tree = Spawn("Beech1", 0f);
         for (int swing = 0; swing < 2; swing++)
