@@ -106,6 +106,11 @@ public class FireTests : WorldTest
         Assert.True(wood == null);
         Assert.NotEmpty(Live("Coal"));
         Assert.Empty(Live("Wood"));
+        // a piece without wear keeps its own drops
+        Piece bare = new GameObject("bare").AddComponent<Piece>();
+        bare.m_resources = new[] { new Piece.Requirement { m_resItem = ZNetScene.instance.GetPrefab("Wood").GetComponent<ItemDrop>() } };
+        bare.DropResources();
+        Assert.NotEmpty(Live("Wood"));
     }
 
     [Fact]
@@ -153,7 +158,7 @@ public class FireTests : WorldTest
         Assert.Empty(Lines(plain));
         Set(Plugin.VisualDebugConfig, true);
         Burn(tree);
-        Assert.Equal(8, Lines(tree).Single().GetComponent<LineRenderer>().positionCount);
+        Assert.Equal(16, Lines(tree).Single().GetComponent<LineRenderer>().positionCount);
     }
 
     [Fact]
@@ -317,7 +322,7 @@ public class FireTests : WorldTest
     [Fact]
     public void FireplaceSpreadsOnlyWhileSpreadFromFireplaces()
     {
-        Spawn("fire_pit", 0f);
+        ZDO pit = Spawn("fire_pit", 0f).GetComponent<ZNetView>().GetZDO();
         GameObject tree = Spawn("Beech1", 1.5f);
         Set(Plugin.SpreadFromFireplaceConfig, false);
         Engine.Run(1f);
@@ -325,6 +330,12 @@ public class FireTests : WorldTest
         Set(Plugin.SpreadFromFireplaceConfig, true);
         Engine.Run(1f);
         Assert.True(Resist(tree) < MaxResist);
+        // out of fuel a long while, then lit again: the first frame spreads one frame's worth
+        pit.Set(ZDOVars.s_fuel, 0f);
+        Engine.Run(100f, 1f);
+        pit.Set(ZDOVars.s_fuel, 1f);
+        Engine.Frame();
+        Assert.False(Burning(tree));
     }
 
     [Fact]

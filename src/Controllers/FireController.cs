@@ -236,7 +236,10 @@ namespace FireSpreads
 				m_burning.Remove(nview);
 			bool fireplace = FireSpreads.SpreadFromFireplaceConfig.Value && s_fireplaces.TryGetValue(go, out Fireplace fp) && fp != null && fp.IsBurning();
 			if (!burning && !fireplace)
+			{
+				m_lastTaken.Remove(nview);
 				return false;
+			}
 
 			float dt = Time.time - (m_lastTaken.TryGetValue(nview, out float last) ? last : Time.time - Time.deltaTime);
 			m_lastTaken[nview] = Time.time;

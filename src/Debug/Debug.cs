@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Object = UnityEngine.Object;
 
@@ -36,9 +37,10 @@ public class Debug
             corners[i] = rotation * corners[i] + centerOffset;
         }
 
-        // Set the LineRenderer's positions to the cube's corners
-        cubeLineRenderer.positionCount = corners.Length;
-        cubeLineRenderer.SetPositions(corners);
+        // Set the LineRenderer's positions to a path through the cube's corners along all twelve edges
+        int[] path = { 0, 1, 2, 3, 0, 4, 5, 6, 7, 4, 5, 1, 2, 6, 7, 3 };
+        cubeLineRenderer.positionCount = path.Length;
+        cubeLineRenderer.SetPositions(path.Select(i => corners[i]).ToArray());
         cubeLineRenderer.loop = true;
     }
     

@@ -537,7 +537,8 @@ internal class FireWearNTear : MonoBehaviour
         return true;
       }
 
-      if (IsBurning(__instance.GetComponent<WearNTear>()))
+      WearNTear wearNTear = __instance.GetComponent<WearNTear>();
+      if (wearNTear != null && IsBurning(wearNTear))
       {
         foreach (Piece.Requirement item in __instance.m_resources)
         {

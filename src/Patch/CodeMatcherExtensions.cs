@@ -18,9 +18,7 @@ public static class CodeMatcherExtensions
 
     public static CodeMatcher AddLabel(this CodeMatcher codeMatcher, out Label label)
     {
-        label = new Label();
-        codeMatcher.AddLabels(new[] { label });
-        return codeMatcher;
+        return codeMatcher.CreateLabel(out label);
     }
 
     public static CodeMatcher GetOperand(this CodeMatcher codeMatcher, out object operand)
@@ -70,7 +68,7 @@ public static class CodeMatcherExtensions
     // Provide list of instructions before, but not including the offset relative to Pos
     public static CodeMatcher SaveInstructions(this CodeMatcher matcher, int offset, out List<CodeInstruction> instructions)
     {
-        instructions = matcher.InstructionsInRange(0, offset-1);
+        instructions = matcher.InstructionsWithOffsets(0, offset-1);
         return matcher;
     }
 }

@@ -64,6 +64,7 @@ public abstract class Scaler
 
     public static Texture2D ScaleTexture(Texture texture, int width, int height)
     {
+        RenderTexture previous = RenderTexture.active;
         RenderTexture rt = RenderTexture.GetTemporary(texture.width, texture.height);
         RenderTexture.active = rt;
         Graphics.Blit(texture, rt);
@@ -71,7 +72,9 @@ public abstract class Scaler
         transformedTexture.ReadPixels(new Rect(0, 0, texture.width, texture.height), 0, 0);
         transformedTexture.Apply();
         Texture2D result = ScaleTextureInt(transformedTexture, width, height);
+        RenderTexture.active = previous;
         RenderTexture.ReleaseTemporary(rt);
+        UnityEngine.Object.Destroy(transformedTexture);
         return result;
     }
     
