@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using HarmonyLib;
 using UnityEngine;
-using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
 
 namespace FireSpreads;
@@ -36,8 +35,8 @@ internal class FireWearNTear : MonoBehaviour
     _fireTransform = transform.Find("bid_fire");
     _lastTime = Time.fixedTime;
     _wt = GetComponentInParent<WearNTear>();
-    Piece component = GetComponentInParent<Piece>();
-    if (component != null && component.m_notOnWood)
+    Piece piece = GetComponentInParent<Piece>();
+    if (piece != null && piece.m_notOnWood)
     {
       _fp = GetComponentInParent<Fireplace>();
     }
@@ -157,12 +156,12 @@ internal class FireWearNTear : MonoBehaviour
       return;
     }
 
-    float floatplus = wt.m_nview.GetZDO().GetFloat(ZDOVars.s_health, wt.m_health);
-    float floatFullPercentage = (floatplus - damage) / wt.m_health;
-    if (floatFullPercentage <= FireSpreads.StopBurningConfig.Value)
+    float health = wt.m_nview.GetZDO().GetFloat(ZDOVars.s_health, wt.m_health);
+    float healthPercentage = (health - damage) / wt.m_health;
+    if (healthPercentage <= FireSpreads.StopBurningConfig.Value)
     {
       float burnoutTo = wt.m_health * FireSpreads.StopBurningConfig.Value;
-      damage = floatplus - burnoutTo;
+      damage = health - burnoutTo;
     }
 
     wt.ApplyDamage(ApplyEnvironmentModifier(damage));
@@ -171,7 +170,7 @@ internal class FireWearNTear : MonoBehaviour
   private void Update()
   {
     float fixedTime = Time.fixedTime;
-    if ((Object)_wt == (Object)null)
+    if (_wt == null)
     {
       return;
     }
@@ -209,10 +208,9 @@ internal class FireWearNTear : MonoBehaviour
     }
     else
     {
-      float num = fixedTime - _lastTime;
+      float damage = fixedTime - _lastTime;
       if (!(fixedTime < _nextUpdate))
       {
-        float damage = num;
         _lastTime = fixedTime;
         _nextUpdate = fixedTime + Random.Range(15f, 45f);
         if (IsBurning(_wt))
@@ -390,7 +388,7 @@ internal class FireWearNTear : MonoBehaviour
       return;
     }
 
-    wnt.m_nview.GetZDO().Set(StringExtensionMethods.GetStableHashCode("bid_fireresist"), FireSpreads.MaxFireHealthConfig.Value);
+    wnt.m_nview.GetZDO().Set("bid_fireresist".GetStableHashCode(), FireSpreads.MaxFireHealthConfig.Value);
     wnt.UpdateVisual(asNew: false);
   }
 
@@ -407,8 +405,8 @@ internal class FireWearNTear : MonoBehaviour
     }
 
     wnt.m_nview.ClaimOwnership();
-    ZDO zDO = wnt.m_nview.GetZDO();
-    if (zDO == null)
+    ZDO zdo = wnt.m_nview.GetZDO();
+    if (zdo == null)
     {
       return;
     }
@@ -419,17 +417,17 @@ internal class FireWearNTear : MonoBehaviour
     }
 
     firedamage = ApplyEnvironmentModifier(firedamage);
-    float floatplus = zDO.GetFloat(StringExtensionMethods.GetStableHashCode("bid_fireresist"),
+    float fireresist = zdo.GetFloat("bid_fireresist".GetStableHashCode(),
       FireSpreads.MaxFireHealthConfig.Value);
-    if (floatplus <= 0f)
+    if (fireresist <= 0f)
     {
       return;
     }
 
-    floatplus -= firedamage;
-    if (floatplus < 0f)
+    fireresist -= firedamage;
+    if (fireresist < 0f)
     {
-      floatplus = 0f;
+      fireresist = 0f;
     }
 
     if (!wnt.m_nview.IsValid())
@@ -443,24 +441,24 @@ internal class FireWearNTear : MonoBehaviour
       return;
     }
 
-    wnt.m_nview.GetZDO().Set(StringExtensionMethods.GetStableHashCode("bid_fireresist"), floatplus);
+    wnt.m_nview.GetZDO().Set("bid_fireresist".GetStableHashCode(), fireresist);
 
-    if (floatplus <= 0f)
+    if (fireresist <= 0f)
     {
       wnt.ApplyDamage(firedamage);
       wnt.UpdateVisual(asNew: false);
     }
   }
 
-  public static bool IsBurning(WearNTear __instance)
+  public static bool IsBurning(WearNTear wnt)
   {
-    ZDO zDO = __instance.m_nview.GetZDO();
-    if (zDO == null)
+    ZDO zdo = wnt.m_nview.GetZDO();
+    if (zdo == null)
     {
       return false;
     }
 
-    if (zDO.GetFloat(StringExtensionMethods.GetStableHashCode("bid_fireresist"), FireSpreads.MaxFireHealthConfig.Value) <= 0f)
+    if (zdo.GetFloat("bid_fireresist".GetStableHashCode(), FireSpreads.MaxFireHealthConfig.Value) <= 0f)
     {
       return true;
     }
@@ -487,7 +485,7 @@ internal class FireWearNTear : MonoBehaviour
       }
 
       Transform fire = component._fireTransform;
-      if ((Object)fire == (Object)null)
+      if (fire == null)
       {
         return;
       }
@@ -499,7 +497,7 @@ internal class FireWearNTear : MonoBehaviour
           return;
         }
 
-        fire.gameObject.SetActive(value: true);
+        fire.gameObject.SetActive(true);
       }
       else
       {
@@ -508,7 +506,7 @@ internal class FireWearNTear : MonoBehaviour
           return;
         }
 
-        fire.gameObject.SetActive(value: false);
+        fire.gameObject.SetActive(false);
       }
     }
   }
