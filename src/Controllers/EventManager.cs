@@ -21,29 +21,27 @@ namespace FireSpreads
 			thunderstruck.m_notRequiredGlobalKeys.AddRange(
 				FireSpreads.Parse2List(FireSpreads.EventThunderstruckNotReqGlobKeyConfig.Value));
 
-			SpawnSystem.SpawnData _GameObject;
+			var spawn = new SpawnSystem.SpawnData();
+			spawn.m_enabled = true;
+			spawn.m_prefab = PrefabManager.Instance.GetPrefab("fire_lightning");
+			spawn.m_spawnAtDay = true;
+			spawn.m_spawnAtNight = true;
+			spawn.m_spawnInterval = FireSpreads.EventThunderstruckSpawnIntervalConfig.Value;
+			spawn.m_biome = FireSpreads.EventThunderstruckBiomeConfig.Value;
+			spawn.m_spawnRadiusMin = FireSpreads.EventThunderstruckMinSpawnRadiusConfig.Value;
+			spawn.m_spawnRadiusMax = FireSpreads.EventThunderstruckMaxSpawnRadiusConfig.Value;
+			thunderstruck.m_spawn.Add(spawn);
 
-			_GameObject = new SpawnSystem.SpawnData();
-			_GameObject.m_enabled = true;
-			_GameObject.m_prefab = PrefabManager.Instance.GetPrefab("fire_lightning");
-			_GameObject.m_spawnAtDay = true;
-			_GameObject.m_spawnAtNight = true;
-			_GameObject.m_spawnInterval = _GameObject.m_spawnInterval = FireSpreads.EventThunderstruckSpawnIntervalConfig.Value;
-			_GameObject.m_biome = FireSpreads.EventThunderstruckBiomeConfig.Value;
-			_GameObject.m_spawnRadiusMin = FireSpreads.EventThunderstruckMinSpawnRadiusConfig.Value;
-			_GameObject.m_spawnRadiusMax = FireSpreads.EventThunderstruckMaxSpawnRadiusConfig.Value;
-			thunderstruck.m_spawn.Add(_GameObject);
-
-			_GameObject = new SpawnSystem.SpawnData();
-			_GameObject.m_enabled = true;
-			_GameObject.m_prefab = PrefabManager.Instance.GetPrefab("Thor");
-			_GameObject.m_spawnAtDay = true;
-			_GameObject.m_spawnAtNight = true;
-			_GameObject.m_spawnInterval = 100.0f;
-			_GameObject.m_biome = FireSpreads.EventThunderstruckBiomeConfig.Value;
-			_GameObject.m_spawnRadiusMin = FireSpreads.EventThunderstruckMinSpawnRadiusConfig.Value;
-			_GameObject.m_spawnRadiusMax = FireSpreads.EventThunderstruckMaxSpawnRadiusConfig.Value;
-			thunderstruck.m_spawn.Add(_GameObject);
+			spawn = new SpawnSystem.SpawnData();
+			spawn.m_enabled = true;
+			spawn.m_prefab = PrefabManager.Instance.GetPrefab("Thor");
+			spawn.m_spawnAtDay = true;
+			spawn.m_spawnAtNight = true;
+			spawn.m_spawnInterval = 100.0f;
+			spawn.m_biome = FireSpreads.EventThunderstruckBiomeConfig.Value;
+			spawn.m_spawnRadiusMin = FireSpreads.EventThunderstruckMinSpawnRadiusConfig.Value;
+			spawn.m_spawnRadiusMax = FireSpreads.EventThunderstruckMaxSpawnRadiusConfig.Value;
+			thunderstruck.m_spawn.Add(spawn);
 
 
 			RandEventSystem.instance.m_events.Add(thunderstruck);
@@ -60,27 +58,27 @@ namespace FireSpreads
 			thundersnow.m_notRequiredGlobalKeys.AddRange(
 				FireSpreads.Parse2List(FireSpreads.EventThundersnowNotReqGlobKeyConfig.Value));
 
-			_GameObject = new SpawnSystem.SpawnData();
-			_GameObject.m_enabled = true;
-			_GameObject.m_prefab = PrefabManager.Instance.GetPrefab("fire_lightning");
-			_GameObject.m_spawnAtDay = true;
-			_GameObject.m_spawnAtNight = true;
-			_GameObject.m_spawnInterval = FireSpreads.EventThundersnowSpawnIntervalConfig.Value;
-			_GameObject.m_biome = FireSpreads.EventThundersnowBiomeConfig.Value;
-			_GameObject.m_spawnRadiusMin = FireSpreads.EventThundersnowMinSpawnRadiusConfig.Value;
-			_GameObject.m_spawnRadiusMax = FireSpreads.EventThundersnowMaxSpawnRadiusConfig.Value;
-			thundersnow.m_spawn.Add(_GameObject);
+			spawn = new SpawnSystem.SpawnData();
+			spawn.m_enabled = true;
+			spawn.m_prefab = PrefabManager.Instance.GetPrefab("fire_lightning");
+			spawn.m_spawnAtDay = true;
+			spawn.m_spawnAtNight = true;
+			spawn.m_spawnInterval = FireSpreads.EventThundersnowSpawnIntervalConfig.Value;
+			spawn.m_biome = FireSpreads.EventThundersnowBiomeConfig.Value;
+			spawn.m_spawnRadiusMin = FireSpreads.EventThundersnowMinSpawnRadiusConfig.Value;
+			spawn.m_spawnRadiusMax = FireSpreads.EventThundersnowMaxSpawnRadiusConfig.Value;
+			thundersnow.m_spawn.Add(spawn);
 
-			_GameObject = new SpawnSystem.SpawnData();
-			_GameObject.m_enabled = true;
-			_GameObject.m_prefab = PrefabManager.Instance.GetPrefab("odin");
-			_GameObject.m_spawnAtDay = true;
-			_GameObject.m_spawnAtNight = true;
-			_GameObject.m_spawnInterval = 60.0f;
-			_GameObject.m_biome = FireSpreads.EventThundersnowBiomeConfig.Value;
-			_GameObject.m_spawnRadiusMin = FireSpreads.EventThundersnowMinSpawnRadiusConfig.Value;
-			_GameObject.m_spawnRadiusMax = FireSpreads.EventThundersnowMaxSpawnRadiusConfig.Value;
-			thundersnow.m_spawn.Add(_GameObject);
+			spawn = new SpawnSystem.SpawnData();
+			spawn.m_enabled = true;
+			spawn.m_prefab = PrefabManager.Instance.GetPrefab("odin");
+			spawn.m_spawnAtDay = true;
+			spawn.m_spawnAtNight = true;
+			spawn.m_spawnInterval = 60.0f;
+			spawn.m_biome = FireSpreads.EventThundersnowBiomeConfig.Value;
+			spawn.m_spawnRadiusMin = FireSpreads.EventThundersnowMinSpawnRadiusConfig.Value;
+			spawn.m_spawnRadiusMax = FireSpreads.EventThundersnowMaxSpawnRadiusConfig.Value;
+			thundersnow.m_spawn.Add(spawn);
 
 			RandEventSystem.instance.m_events.Add(thundersnow);
 
@@ -97,16 +95,16 @@ namespace FireSpreads
 			thunderstormdry.m_notRequiredGlobalKeys.AddRange(
 				FireSpreads.Parse2List(FireSpreads.EventThunderstormdryNotReqGlobKeyConfig.Value));
 
-			_GameObject = new SpawnSystem.SpawnData();
-			_GameObject.m_enabled = true;
-			_GameObject.m_prefab = PrefabManager.Instance.GetPrefab("fire_lightning");
-			_GameObject.m_spawnAtDay = true;
-			_GameObject.m_spawnAtNight = true;
-			_GameObject.m_spawnInterval = FireSpreads.EventThunderstormdrySpawnIntervalConfig.Value;
-			_GameObject.m_biome = FireSpreads.EventThunderstormdryBiomeConfig.Value;
-			_GameObject.m_spawnRadiusMin = FireSpreads.EventThunderstormdryMinSpawnRadiusConfig.Value;
-			_GameObject.m_spawnRadiusMax = FireSpreads.EventThunderstormdryMaxSpawnRadiusConfig.Value;
-			thunderstormdry.m_spawn.Add(_GameObject);
+			spawn = new SpawnSystem.SpawnData();
+			spawn.m_enabled = true;
+			spawn.m_prefab = PrefabManager.Instance.GetPrefab("fire_lightning");
+			spawn.m_spawnAtDay = true;
+			spawn.m_spawnAtNight = true;
+			spawn.m_spawnInterval = FireSpreads.EventThunderstormdrySpawnIntervalConfig.Value;
+			spawn.m_biome = FireSpreads.EventThunderstormdryBiomeConfig.Value;
+			spawn.m_spawnRadiusMin = FireSpreads.EventThunderstormdryMinSpawnRadiusConfig.Value;
+			spawn.m_spawnRadiusMax = FireSpreads.EventThunderstormdryMaxSpawnRadiusConfig.Value;
+			thunderstormdry.m_spawn.Add(spawn);
 
 			RandEventSystem.instance.m_events.Add(thunderstormdry);
 		}
