@@ -16,11 +16,10 @@ namespace FireSpreads
 				var minRadius = spawn.m_spawnRadiusMin;
 				var maxRadius = spawn.m_spawnRadiusMax;
 				var dir = Quaternion.Euler(0.0f, Random.Range(0, 360), 0.0f) * Vector3.forward;
-				var vector31 = spawnCenter + dir * Random.Range(minRadius, maxRadius);
-				float num;
-				Heightmap.GetHeight(vector31, out num);
-				vector31.y = num;
-				spawnCenter = vector31;
+				var spawnPoint = spawnCenter + dir * Random.Range(minRadius, maxRadius);
+				Heightmap.GetHeight(spawnPoint, out float height);
+				spawnPoint.y = height;
+				spawnCenter = spawnPoint;
 				__result = true;
 				return false;
 			}
@@ -31,11 +30,10 @@ namespace FireSpreads
 				var minRadius = spawn.m_spawnRadiusMin;
 				var maxRadius = spawn.m_spawnRadiusMax;
 				var dir = Quaternion.Euler(0.0f, Random.Range(0, 360), 0.0f) * Vector3.forward;
-				var vector31 = spawnCenter + dir * Random.Range(minRadius, maxRadius);
-				float num;
-				Heightmap.GetHeight(vector31, out num);
-				vector31.y = num + 85.0F;
-				spawnCenter = vector31;
+				var spawnPoint = spawnCenter + dir * Random.Range(minRadius, maxRadius);
+				Heightmap.GetHeight(spawnPoint, out float height);
+				spawnPoint.y = height + 85.0F;
+				spawnCenter = spawnPoint;
 				__result = true;
 				return false;
 			}
