@@ -11,7 +11,7 @@ namespace FireSpreads
 {
 	[HarmonyPatch(typeof(FejdStartup))]
 	[HarmonyPatch("Start")]
-	public static class FejdStartup_Awake_Patch
+	public static class FejdStartup_Start_Patch
 	{
 		private static void Postfix(FejdStartup __instance)
 		{
@@ -22,8 +22,8 @@ namespace FireSpreads
 
 		private static void ParseChildren(Transform parent)
 		{
-			MaterialPropertyBlock _MaterialPropertyBlock = new MaterialPropertyBlock();
-			_MaterialPropertyBlock.SetColor("_EmissionColor", FireController.s_burningColor);
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			block.SetColor("_EmissionColor", FireController.s_burningColor);
 
 			foreach (Transform child in parent)
 			{
@@ -31,12 +31,12 @@ namespace FireSpreads
 
 				if (child.name.StartsWith("Menu_fir") || child.name.StartsWith("Menu_Pine"))
 				{
-					if (!(child.transform.position.x >= -170) && !(Random.Range(0.0F, 1.0F) <= 0.75F))
+					if (child.transform.position.x < -170 && Random.Range(0.0F, 1.0F) > 0.75F)
 					{
-						foreach (var thing in child.GetComponentsInChildren<Renderer>())
+						foreach (var renderer in child.GetComponentsInChildren<Renderer>())
 						{
-							thing.material.EnableKeyword("_EMISSION");
-							thing.SetPropertyBlock(_MaterialPropertyBlock);
+							renderer.material.EnableKeyword("_EMISSION");
+							renderer.SetPropertyBlock(block);
 						}
 
 						var burningprefab = Object.Instantiate(FireSpreads.particlesChild.gameObject);
@@ -49,9 +49,8 @@ namespace FireSpreads
 						var combinedbounds = FireSpreads.CalculateCombinedBounds(child.transform);
 						var bounds = new PrefabBounds();
 						bounds.m_bounds = combinedbounds;
-						var xval = new Vector3(combinedbounds.size.x, combinedbounds.size.y, combinedbounds.size.z);
 						Transform fire = burningprefab.transform.Find("Particles").transform.Find("flames (1)");
-						new ScalerTreeBase(child.gameObject, bounds).ApplyScale(fire, xval);
+						new ScalerTreeBase(child.gameObject, bounds).ApplyScale(fire, combinedbounds.size);
 						fire.transform.localScale = Vector3.Scale(fire.transform.localScale, new Vector3(0.75F, 1.0F, 0.75F));
 					}
 				}
