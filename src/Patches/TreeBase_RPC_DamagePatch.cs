@@ -6,7 +6,7 @@ using UnityEngine;
 namespace FireSpreads
 {
 	[HarmonyPatch(typeof(TreeBase))]
-	internal static class TreeBase_RPCDamagge_Patch
+	internal static class TreeBase_RPCDamage_Patch
 	{
 		[HarmonyPatch("RPC_Damage")]
 		[HarmonyTranspiler]
@@ -23,13 +23,13 @@ namespace FireSpreads
 		private static void OnRPCDamageDelegate(GameObject[] effects, TreeBase treebase)
 		{
 			if (FireController.Instance.IsBurning(treebase.m_nview))
-				foreach (var item in effects)
-					foreach (var thing in item.GetComponentsInChildren<Renderer>())
+				foreach (var effect in effects)
+					foreach (var renderer in effect.GetComponentsInChildren<Renderer>())
 					{
-						thing.material.EnableKeyword("_EMISSION");
-						thing.material.SetColor("_EmissionColor", FireController.s_burningColor);
-						thing.material.SetColor("_Color", FireController.s_burningColor);
-						thing.material.SetColor("_MainTex", FireController.s_burningColor);
+						renderer.material.EnableKeyword("_EMISSION");
+						renderer.material.SetColor("_EmissionColor", FireController.s_burningColor);
+						renderer.material.SetColor("_Color", FireController.s_burningColor);
+						renderer.material.SetColor("_MainTex", FireController.s_burningColor);
 					}
 		}
 	}
@@ -41,7 +41,6 @@ namespace FireSpreads
 		[HarmonyTranspiler]
 		private static IEnumerable<CodeInstruction> OnSpawnLogTranspiler(IEnumerable<CodeInstruction> instructions)
 		{
-			_ = AccessTools.Method(typeof(Object), "Instantiate", new[] { typeof(GameObject), typeof(Vector3), typeof(Quaternion) });
 			return new CodeMatcher(instructions)
 	.MatchEndForward(new CodeMatch(OpCodes.Ldarg_0), new CodeMatch(OpCodes.Ldfld, AccessTools.Field(typeof(TreeBase), nameof(TreeBase.m_logPrefab))))
 	.ThrowIfInvalid("Could not patch TreeBase.SpawnLog() TreeBase.m_logPrefab!").MatchEndForward(new CodeMatch(i => i.IsCall("Object", "Instantiate")), new CodeMatch(OpCodes.Stloc_0))
@@ -78,8 +77,8 @@ namespace FireSpreads
 		{
 			if (FireController.Instance.IsBurning(treebase.m_nview))
 			{
-				var log = go.GetComponent<Destructible>();
-				var firestate = FireController.Instance.SetFire(log, log.m_nview, 1.0F, true);
+				var stub = go.GetComponent<Destructible>();
+				var firestate = FireController.Instance.SetFire(stub, stub.m_nview, 1.0F, true);
 				firestate.m_burnStartHealth = 999999.0F;
 				firestate.UpdateVisuals(false, false);
 			}
