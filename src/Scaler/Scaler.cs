@@ -82,11 +82,11 @@ public abstract class Scaler
     {
         Texture2D texture = new Texture2D(targetWidth, targetHeight, source.format, true);
         Color[] pixels = texture.GetPixels(0);
-        float incX = (1.0f / (float)targetWidth);
-        float incY = (1.0f / (float)targetHeight);
+        float incX = (1.0f / targetWidth);
+        float incY = (1.0f / targetHeight);
         for (int px = 0; px < pixels.Length; px++) {
             pixels[px] = source.GetPixelBilinear(incX * ((float)px%targetWidth),
-                incY * ((float)Mathf.Floor(px/targetWidth)));
+                incY * Mathf.Floor(px/targetWidth));
         }
         texture.SetPixels(pixels, 0);            
         texture.Apply();
@@ -135,8 +135,8 @@ public abstract class Scaler
         ApplyScale(m_flames, refScale);
         m_bounds.m_firescale = m_flames.transform.localScale;
         ApplyScale(m_smokeSpawner, refScale);
-        var m_burnAoe = m_burn.GetComponent<Aoe>();
-        m_burnAoe.m_damageSelf = 0;
+        var burnAoe = m_burn.GetComponent<Aoe>();
+        burnAoe.m_damageSelf = 0;
         ApplyScale(m_burn, equalScale);
         ApplyScale(m_smoke, refScale);
         ApplyScale(m_sparcs, refScale);

@@ -13,8 +13,7 @@ public class ScalerTreeLog : Scaler
         base.ScalePrefab();
 
         // Always reset the base scale of the fire for TreeLog!
-        Vector3 scale = Vector3.one;
-        m_fire.transform.localScale = scale;
+        m_fire.transform.localScale = Vector3.one;
     }
 
     public override void ApplyScale(Transform transform, Vector3 scale)
