@@ -359,10 +359,10 @@ namespace FireSpreads
             bid_projectile_fire.transform.parent = bombeternalflame_projectile.transform;
             bid_projectile_fire.transform.localPosition = Vector3.zero;
 
-            ItemDrop bomb_skel_drop = bombeternalflame.GetComponent<ItemDrop>();
-            bomb_skel_drop.m_itemData.m_shared.m_attack.m_attackProjectile = bombeternalflame_projectile;
-            bomb_skel_drop.m_itemData.m_shared.m_name = "$item_bomb_eternal";
-            bomb_skel_drop.m_itemData.m_shared.m_description = "$item_bomb_eternal_description";
+            ItemDrop bomb_drop = bombeternalflame.GetComponent<ItemDrop>();
+            bomb_drop.m_itemData.m_shared.m_attack.m_attackProjectile = bombeternalflame_projectile;
+            bomb_drop.m_itemData.m_shared.m_name = "$item_bomb_eternal";
+            bomb_drop.m_itemData.m_shared.m_description = "$item_bomb_eternal_description";
 
             PrefabManager.Instance.AddPrefab(bombeternalflame_projectile);
             PrefabManager.Instance.AddPrefab(bombeternalflame_explosion);
@@ -374,15 +374,15 @@ namespace FireSpreads
 
             if (CraftableWeaponsConfig.Value)
             {
-                RecipeConfig f_arrow_recipe = new RecipeConfig();
-                f_arrow_recipe.Item = "item_bomb_eternal_flame";
-                f_arrow_recipe.AddRequirement(new RequirementConfig("Flametal", 1));
-                f_arrow_recipe.AddRequirement(new RequirementConfig("Bilebag", 1));
-                f_arrow_recipe.AddRequirement(new RequirementConfig("Tar", 5));
-                f_arrow_recipe.CraftingStation = "BlackForge";
-                f_arrow_recipe.Amount = 3;
+                RecipeConfig bomb_recipe = new RecipeConfig();
+                bomb_recipe.Item = "item_bomb_eternal_flame";
+                bomb_recipe.AddRequirement(new RequirementConfig("Flametal", 1));
+                bomb_recipe.AddRequirement(new RequirementConfig("Bilebag", 1));
+                bomb_recipe.AddRequirement(new RequirementConfig("Tar", 5));
+                bomb_recipe.CraftingStation = "BlackForge";
+                bomb_recipe.Amount = 3;
 
-                ItemManager.Instance.AddRecipe(new CustomRecipe(f_arrow_recipe));
+                ItemManager.Instance.AddRecipe(new CustomRecipe(bomb_recipe));
             }
         }
 
@@ -498,10 +498,10 @@ namespace FireSpreads
                 emission.rateOverTime = 200f;
             }
             
-            ItemDrop bomb_skel_drop = bombwater.GetComponent<ItemDrop>();
-            bomb_skel_drop.m_itemData.m_shared.m_attack.m_attackProjectile = bombwater_projectile;
-            bomb_skel_drop.m_itemData.m_shared.m_name = "$item_bomb_water";
-            bomb_skel_drop.m_itemData.m_shared.m_description = "$item_bomb_water_description";
+            ItemDrop bomb_drop = bombwater.GetComponent<ItemDrop>();
+            bomb_drop.m_itemData.m_shared.m_attack.m_attackProjectile = bombwater_projectile;
+            bomb_drop.m_itemData.m_shared.m_name = "$item_bomb_water";
+            bomb_drop.m_itemData.m_shared.m_description = "$item_bomb_water_description";
 
             PrefabManager.Instance.AddPrefab(bombwater_projectile);
             PrefabManager.Instance.AddPrefab(bombwater_explosion);
@@ -700,10 +700,10 @@ namespace FireSpreads
                         FireSpreads.AddFireComponents(wearAndTear.gameObject);
                     }
                     
-                    TreeBase wearAndGrow = netview.gameObject.GetComponentInChildren<TreeBase>();
-                    if (wearAndGrow != null && FireController.IsBurnable(wearAndGrow.gameObject))
+                    TreeBase treeBase = netview.gameObject.GetComponentInChildren<TreeBase>();
+                    if (treeBase != null && FireController.IsBurnable(treeBase.gameObject))
                     {
-                        FireSpreads.AddFireComponents(wearAndGrow.gameObject);
+                        FireSpreads.AddFireComponents(treeBase.gameObject);
                     }
                     
                     TreeLog treeLog = netview.gameObject.GetComponentInChildren<TreeLog>();
@@ -824,11 +824,11 @@ namespace FireSpreads
             fire.name = "bid_fire";
             fire.SetActive(false);
             
-            Bounds combinedBoundsPrfab = CalculateCombinedBounds(prefab.transform);
+            Bounds combinedBounds = CalculateCombinedBounds(prefab.transform);
             PrefabBounds prefabBounds = new PrefabBounds();
-            prefabBounds.m_bounds = combinedBoundsPrfab;
+            prefabBounds.m_bounds = combinedBounds;
             prefabBounds.m_rotation = prefab.transform.rotation;
-            prefabBounds.m_offset = prefab.transform.position - combinedBoundsPrfab.center;
+            prefabBounds.m_offset = prefab.transform.position - combinedBounds.center;
             
             if ( FireController.ContainsFireSource(prefab) ) {
                 prefabBounds.m_firesource = CalculateFireSourcePrefabBounds(prefab);
