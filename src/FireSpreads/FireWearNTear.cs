@@ -208,7 +208,7 @@ internal class FireWearNTear : MonoBehaviour
     }
     else
     {
-      float damage = fixedTime - _lastTime;
+      float elapsed = fixedTime - _lastTime;
       if (!(fixedTime < _nextUpdate))
       {
         _lastTime = fixedTime;
@@ -221,7 +221,7 @@ internal class FireWearNTear : MonoBehaviour
             return;
           }
 
-          ApplyDamage(_wt, FireSpreads.FireDamageConfig.Value * damage);
+          ApplyDamage(_wt, FireSpreads.FireDamageConfig.Value * elapsed);
         }
 
         if (_wt.m_supportColliders == null || _wt.m_supportColliders.Count <= 0)
@@ -235,12 +235,12 @@ internal class FireWearNTear : MonoBehaviour
           }
         }
 
-        foreach (Collider item in new List<Collider>(_wt.m_supportColliders))
+        foreach (Collider collider in new List<Collider>(_wt.m_supportColliders))
         {
           WearNTear wearNTear = null;
           try
           {
-            wearNTear = item.GetComponentInParent<WearNTear>();
+            wearNTear = collider.GetComponentInParent<WearNTear>();
           }
           catch (Exception)
           {
@@ -255,22 +255,22 @@ internal class FireWearNTear : MonoBehaviour
           {
             if (IsBurning(_wt))
             {
-              ApplyDamage(_wt, FireSpreads.FireSpreadDamageConfig.Value * damage);
+              ApplyDamage(_wt, FireSpreads.FireSpreadDamageConfig.Value * elapsed);
             }
             else
             {
-              SetFire(_wt, FireSpreads.FireSpreadDamageConfig.Value * damage * FireSpreads.UpwardSpreadMultiplierConfig.Value);
+              SetFire(_wt, FireSpreads.FireSpreadDamageConfig.Value * elapsed * FireSpreads.UpwardSpreadMultiplierConfig.Value);
             }
           }
           else if(wearNTear != null && IsBurning(_wt))
           {
             if (IsBurnable(wearNTear))
             {
-              SetFire(wearNTear, FireSpreads.FireSpreadDamageConfig.Value * damage);
+              SetFire(wearNTear, FireSpreads.FireSpreadDamageConfig.Value * elapsed);
             }
             else
             {
-              ApplyDamage(wearNTear, FireSpreads.ConnectedNonBurnableDamageConfig.Value * damage);
+              ApplyDamage(wearNTear, FireSpreads.ConnectedNonBurnableDamageConfig.Value * elapsed);
             }
           }
 
@@ -279,13 +279,13 @@ internal class FireWearNTear : MonoBehaviour
             if (_fp != null && _fp.m_nview.IsValid() && _fp.IsBurning() && IsBurnable(wearNTear) &&
                 !NeedsFire(wearNTear))
             {
-              SetFire(wearNTear, FireSpreads.FireSpreadDamageConfig.Value * damage);
+              SetFire(wearNTear, FireSpreads.FireSpreadDamageConfig.Value * elapsed);
             }
 
             Fireplace fireplace = null;
             try
             {
-              fireplace = item.GetComponentInParent<Fireplace>();
+              fireplace = collider.GetComponentInParent<Fireplace>();
             }
             catch (Exception)
             {
@@ -294,7 +294,7 @@ internal class FireWearNTear : MonoBehaviour
             if (fireplace != null && fireplace.m_nview.IsValid() && fireplace.IsBurning() &&
                 IsBurnable(_wt) && !NeedsFire(_wt))
             {
-              SetFire(_wt, FireSpreads.FireSpreadDamageConfig.Value * damage);
+              SetFire(_wt, FireSpreads.FireSpreadDamageConfig.Value * elapsed);
             }
           }
         }
@@ -306,13 +306,13 @@ internal class FireWearNTear : MonoBehaviour
 
   public static bool NeedsFire(WearNTear wnt)
   {
-    FireWearNTear component = wnt.GetComponent<FireWearNTear>();
-    if (component == null)
+    FireWearNTear fireWnt = wnt.GetComponent<FireWearNTear>();
+    if (fireWnt == null)
     {
       return false;
     }
 
-    return component._needsFire;
+    return fireWnt._needsFire;
   }
 
   public static bool IsCookingStation(WearNTear wnt)
@@ -478,13 +478,13 @@ internal class FireWearNTear : MonoBehaviour
         return;
       }
       
-      FireWearNTear component = __instance.GetComponentInParent<FireWearNTear>();
-      if (component == null)
+      FireWearNTear fireWnt = __instance.GetComponentInParent<FireWearNTear>();
+      if (fireWnt == null)
       {
         return;
       }
 
-      Transform fire = component._fireTransform;
+      Transform fire = fireWnt._fireTransform;
       if (fire == null)
       {
         return;
@@ -538,12 +538,12 @@ internal class FireWearNTear : MonoBehaviour
       WearNTear wearNTear = __instance.GetComponent<WearNTear>();
       if (wearNTear != null && IsBurning(wearNTear))
       {
-        foreach (Piece.Requirement item in __instance.m_resources)
+        foreach (Piece.Requirement requirement in __instance.m_resources)
         {
-          if (item.m_recover)
+          if (requirement.m_recover)
           {
-            item.m_resItem = FireSpreads.m_coal_itemdrop;
-            item.m_amount = 1;
+            requirement.m_resItem = FireSpreads.m_coal_itemdrop;
+            requirement.m_amount = 1;
           }
         }
       }
